@@ -113,9 +113,14 @@ namespace HandsfreeSms.ViewModel
             Navigation.ToHome();
         }
 
+        /// <summary>
+        /// The speech recognizer's address; the host may point it at another server.
+        /// </summary>
+        public static string SpeechApiUrl { get; set; } = "https://www.google.com/speech-api/v1/recognize";
+
         public void GoogleSpeechRequest(Stream file, int sampleRate)
         {
-            var request = WebRequest.Create("https://www.google.com/speech-api/v1/recognize?xjerr=1&client=chromium&lang=" + System.Globalization.CultureInfo.CurrentCulture.Name + "&maxresults=10");
+            var request = WebRequest.Create(SpeechApiUrl + "?xjerr=1&client=chromium&lang=" + System.Globalization.CultureInfo.CurrentCulture.Name + "&maxresults=10");
             request.Method = "POST";
             request.ContentType = "audio/x-flac; rate=" + sampleRate;
             ulong currentRecordIndex = recordIndex;
