@@ -1,0 +1,18 @@
+#!/usr/bin/env bash
+# Starts the app as the phone would: the PhoneHost stand-in reads commands (tap NAME, select N,
+# back) from standard input, with the microphone stand-in reading MICROPHONE_INPUT (default
+# goforward.raw) and the recognizer stand-in on 127.0.0.1, which stops when the app exits.
+# SPEECH_API_URL, when set, is used instead of starting the recognizer. Build first: dotnet build
+set -eu
+root=$(cd "$(dirname "$0")" && pwd)
+export ALSA_CONFIG_PATH=/usr/share/alsa/alsa.conf:$root/stubs/asound.conf
+export ALSOFT_DRIVERS=null,alsa
+export MICROPHONE_INPUT=${MICROPHONE_INPUT:-/usr/share/pocketsphinx/test/data/goforward.raw}
+if [ -z "${SPEECH_API_URL:-}" ]; then
+    port=$((20000 + RANDOM % 20000))
+    dotnet "$root/stubs/SpeechApi/bin/Debug/net10.0/SpeechApi.dll" "$port" &
+    trap "kill $!" EXIT
+    until (exec 3<>"/dev/tcp/127.0.0.1/$port") 2>/dev/null; do sleep 0.1; done
+    export SPEECH_API_URL=http://127.0.0.1:$port/speech-api/v1/recognize
+fi
+dotnet "$root/stubs/PhoneHost/bin/Debug/net10.0/PhoneHost.dll"
