@@ -12,7 +12,7 @@ namespace CUETools.FlakeExe
     {
         public static Stream ConvertWavToFlac(Stream wav)
         {
-            var info = new ProcessStartInfo("flac", "--silent --stdout -")
+            var info = new ProcessStartInfo("flac", "--totally-silent --stdout -")
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true
