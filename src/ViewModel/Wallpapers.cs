@@ -19,7 +19,7 @@ namespace HandsfreeSms.ViewModel
         public int Index { get; set; }
         protected override void LoadOverride(bool async = true)
         {
-            var path = "\\setting.dat";
+            var path = "setting.dat";
             //Load setting
             if (!IsolatedStorageFile.GetUserStoreForApplication().FileExists(path))
             {

@@ -59,7 +59,8 @@ namespace System.Windows
                 var eventInfo = type.GetEvent(name);
                 if (eventInfo != null)
                 {
-                    eventInfo.AddEventHandler(target, Delegate.CreateDelegate(eventInfo.EventHandlerType, component, attribute.Value));
+                    var handler = component.GetType().GetMethod(attribute.Value, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                    eventInfo.AddEventHandler(target, Delegate.CreateDelegate(eventInfo.EventHandlerType, component, handler));
                     continue;
                 }
                 var property = type.GetProperty(name);
