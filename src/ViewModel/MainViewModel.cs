@@ -220,6 +220,7 @@ namespace HandsfreeSms.ViewModel
         {
             this.microphone.GetData(this.buffer);
             stream.Write(this.buffer, 0, this.buffer.Length);
+            Pcm.LoadAudioData(this.buffer);
         }
 
         void dt_Tick(object sender, EventArgs e)
