@@ -74,9 +74,12 @@ public class AppTests
     [DllImport("libc", EntryPoint = "setenv")]
     private static extern int SetEnv(string name, string value, int overwrite);
 
+    // As start.sh does: the 16 kHz input resampled to the 44.1 kHz the microphone records at.
     private static void Microphone(string file)
     {
-        SetEnv("MICROPHONE_INPUT", file, 1);
+        var recording = Path.Combine(Path.GetTempPath(), "microphone.raw");
+        Process.Start("sox", "-V1 -t raw -r 16000 -e signed -b 16 -c 1 " + file + " -t raw -r 44100 " + recording + " trim 0 60").WaitForExit();
+        SetEnv("MICROPHONE_INPUT", recording, 1);
     }
 
     public static int FreePort()
@@ -183,7 +186,7 @@ public class AppTests
     [Fact]
     public void SilenceAsksToRepeatAndRecordsAgain()
     {
-        Microphone("/dev/null");
+        Microphone("/dev/zero");
         Record();
         Host.Execute("tap stopButton");
 
