@@ -6,7 +6,6 @@
  */
 using System.Collections;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Controls;

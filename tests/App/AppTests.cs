@@ -216,6 +216,21 @@ public class AppTests
     }
 
     [Fact]
+    public void AnswerToAnEarlierRecordingIsDropped()
+    {
+        Microphone(Data + "goforward.raw");
+        Record();
+        OnUi(() => Main.Hypotheses.Clear());
+        Host.Execute("tap stopButton");
+        Host.Execute("back");
+        WaitFor(() => Page is MainPage);
+        Thread.Sleep(8000);
+
+        Assert.False(Said("SelectTextPage"));
+        Assert.Empty(Main.Hypotheses);
+    }
+
+    [Fact]
     public void ChosenTextOpensSmsComposerAndMainPage()
     {
         OnUi(() =>
