@@ -305,6 +305,14 @@ public class StartTests
         {
             process.OutputDataReceived += (sender, e) => { lock (output) output.AppendLine(e.Data); };
             process.BeginOutputReadLine();
+            var watch = Stopwatch.StartNew();
+            while (watch.Elapsed < TimeSpan.FromSeconds(30))
+            {
+                lock (output)
+                    if (output.ToString().Contains("Navigated: /MainPage.xaml"))
+                        break;
+                Thread.Sleep(100);
+            }
             foreach (var command in commands)
             {
                 Thread.Sleep(1000);
@@ -324,7 +332,7 @@ public class StartTests
 
         var first = Start(data, "tap settingsButton", "select 1");
         var setting = Directory.GetFiles(data, "setting.dat", SearchOption.AllDirectories).Single();
-        Assert.Contains("Navigated: /MainPage.xaml", first);
+        Assert.Contains("Navigated: /SettingsPage.xaml", first);
         Assert.Equal(new byte[] { 1 }, File.ReadAllBytes(setting));
         Start(data);
 
