@@ -8,9 +8,11 @@ root=$(cd "$(dirname "$0")" && pwd)
 export ALSA_CONFIG_PATH=/usr/share/alsa/alsa.conf:$root/stubs/asound.conf
 export ALSOFT_DRIVERS=null,alsa
 # The microphone records at 44.1 kHz: the 16 kHz input (at most a minute of it) is resampled first.
+# A second of silence follows it: once the file is read, the device runs dry and the app's buffer
+# keeps what it held last, so that must be silence, not the input's end over and over.
 recording=$(mktemp)
 sox -V1 -t raw -r 16000 -e signed -b 16 -c 1 "${MICROPHONE_INPUT:-/usr/share/pocketsphinx/test/data/goforward.raw}" \
-    -t raw -r 44100 "$recording" trim 0 60
+    -t raw -r 44100 "$recording" trim 0 60 pad 0 1
 export MICROPHONE_INPUT=$recording
 if [ -z "${SPEECH_API_URL:-}" ]; then
     port=$((20000 + RANDOM % 20000))

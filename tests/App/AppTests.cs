@@ -74,12 +74,21 @@ public class AppTests
     [DllImport("libc", EntryPoint = "setenv")]
     private static extern int SetEnv(string name, string value, int overwrite);
 
-    // As start.sh does: the 16 kHz input resampled to the 44.1 kHz the microphone records at.
+    // As start.sh does: the 16 kHz input resampled to the 44.1 kHz the microphone records at,
+    // then a second of silence.
     private static void Microphone(string file)
     {
         var recording = Path.Combine(Path.GetTempPath(), "microphone.raw");
-        Process.Start("sox", "-V1 -t raw -r 16000 -e signed -b 16 -c 1 " + file + " -t raw -r 44100 " + recording + " trim 0 60").WaitForExit();
+        Process.Start("sox", "-V1 -t raw -r 16000 -e signed -b 16 -c 1 " + file + " -t raw -r 44100 " + recording + " trim 0 60 pad 0 1").WaitForExit();
         SetEnv("MICROPHONE_INPUT", recording, 1);
+    }
+
+    // A 16 kHz 1000 Hz tone, loud to its last sample.
+    private static string Tone(int seconds)
+    {
+        var tone = Path.Combine(Path.GetTempPath(), "tone1000.raw");
+        Process.Start("sox", "-n -r 16000 -b 16 -c 1 -e signed " + tone + " synth " + seconds + " sine 1000 vol 0.5").WaitForExit();
+        return tone;
     }
 
     public static int FreePort()
@@ -161,15 +170,19 @@ public class AppTests
     [Fact]
     public void RecordingWritesWavWithMatchingSizes()
     {
-        Microphone(Data + "goforward.raw");
+        Microphone(Tone(1));
         Record();
         OnUi(() => Main.StopRecording());
         var wav = Wav();
+        // The samples past the tone's second and the resampler's 10-ms tail: silence but for sox's dither.
+        var afterInput = Enumerable.Range(44100 + 441, (wav.Length - 44) / 2 - 44100 - 441)
+            .Select(i => BitConverter.ToInt16(wav, 44 + 2 * i)).ToArray();
 
         Assert.Equal("RIFF", Encoding.ASCII.GetString(wav, 0, 4));
         Assert.Equal(wav.Length - 8, BitConverter.ToInt32(wav, 4));
         Assert.Equal(wav.Length - 44, BitConverter.ToInt32(wav, 40));
         Assert.Equal(Microsoft.Xna.Framework.Audio.Microphone.Default.SampleRate, BitConverter.ToInt32(wav, 24));
+        Assert.True(afterInput.Length > 0 && afterInput.All(sample => sample > -100 && sample < 100), "the input's end repeats after it");
     }
 
     [Fact]
@@ -276,9 +289,7 @@ public class AppTests
     [Fact]
     public void RecordedToneIsLoudestInItsBand()
     {
-        var tone = Path.Combine(Path.GetTempPath(), "tone1000.raw");
-        Process.Start("sox", "-n -r 16000 -b 16 -c 1 -e signed " + tone + " synth 5 sine 1000 vol 0.5").WaitForExit();
-        Microphone(tone);
+        Microphone(Tone(5));
         OnUi(() => Main.Pcm.AudioData = new ObservableCollection<double>());
         Host.Execute("tap IconButton");
 
