@@ -52,17 +52,23 @@ namespace HandsfreeSms
         {
             if (async)
             {
-                actionQueue.Enqueue(action);
+                lock (are)
+                {
+                    actionQueue.Enqueue(action);
+                }
                 are.Set();
             }
             else
             {
                 ManualResetEvent mrv = new ManualResetEvent(false);
-                actionQueue.Enqueue(() =>
+                lock (are)
                 {
-                    action();
-                    mrv.Set();
-                });
+                    actionQueue.Enqueue(() =>
+                    {
+                        action();
+                        mrv.Set();
+                    });
+                }
                 are.Set();
                 mrv.WaitOne();
             }

@@ -225,10 +225,9 @@ namespace HandsfreeSms
         public int Add(object item)
         {
             list.Add(item);
-            // The event index is the new last position, Count - 1. The method itself returns the
-            // new Count.
+            // The event index and the returned value are the new last position, Count - 1.
             NotifyCollectionChanged(NotifyCollectionChangedAction.Add, item, list.Count - 1);
-            return list.Count;
+            return list.Count - 1;
         }
 
         public void Clear()

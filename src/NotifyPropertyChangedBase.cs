@@ -52,6 +52,14 @@ namespace HandsfreeSms
             get { return _loadingState; }
             set
             {
+                if (value != _loadingState)
+                {
+                    _loadingState = value;
+                    NotifyPropertyChanged("LoadingState");
+                    NotifyPropertyChanged("IsLoaded");
+                    NotifyPropertyChanged("IsLoading");
+                }
+
                 switch (value)
                 {
                     case LoadingState.Loaded:
@@ -63,14 +71,6 @@ namespace HandsfreeSms
                     default:
                         loadingResetEvent.Reset();
                         break;
-                }
-
-                if (value != _loadingState)
-                {
-                    _loadingState = value;
-                    NotifyPropertyChanged("LoadingState");
-                    NotifyPropertyChanged("IsLoaded");
-                    NotifyPropertyChanged("IsLoading");
                 }
             }
         }
@@ -137,8 +137,8 @@ namespace HandsfreeSms
 		        }
 		        catch (Exception ex)
 		        {
-                    LoadingState = LoadingState.LoadingError;
                     LoadingException = ex;
+                    LoadingState = LoadingState.LoadingError;
                 }
             }, async);
         }
@@ -194,8 +194,8 @@ namespace HandsfreeSms
                 }
                 catch (Exception ex)
                 {
-                    LoadingState = LoadingState.LoadingError;
                     LoadingException = ex;
+                    LoadingState = LoadingState.LoadingError;
                 }
             }, async);
         }

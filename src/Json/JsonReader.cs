@@ -134,7 +134,14 @@ namespace Json
                         break;
                     case '\\':
                         Pos++;
-                        strResult += Json[Pos++];
+                        var escaped = Json[Pos++];
+                        if (escaped == 'u')
+                        {
+                            strResult += (char)Convert.ToInt32(Json.Substring(Pos, 4), 16);
+                            Pos += 4;
+                        }
+                        else
+                            strResult += "bfnrt".IndexOf(escaped) >= 0 ? "\b\f\n\r\t"["bfnrt".IndexOf(escaped)] : escaped;
                         break;
                     default:
                         strResult += Json[Pos++];
@@ -242,11 +249,12 @@ namespace Json
                 if (IsObject()) SkipObject();
                 if (IsSimpleValue()) ReadValue();
 
-                if (Json[Pos] != ',')
+                if (Json[Pos] == ',')
                     Pos++;
                 else if (Json[Pos] != ']')
                     throw new InvalidCharExeption(']', Json[Pos]);
             }
+            Pos++;
         }
 
         public void SkipObject()
@@ -262,9 +270,10 @@ namespace Json
                 if (IsObject()) SkipObject();
                 if (IsSimpleValue()) ReadValue();
 
-                if (Json[Pos] != ',')
+                if (Json[Pos] == ',')
                     Pos++;
             }
+            Pos++;
         }
 
         public void SkipAnyValue()
@@ -338,7 +347,7 @@ namespace Json
 
         public static long UnixNow
         {
-            get { return (long)((DateTime.Now - unixTime).TotalSeconds); }
+            get { return (long)((DateTime.UtcNow - unixTime).TotalSeconds); }
         }
 
         static DateTime _endOfTimeDate;

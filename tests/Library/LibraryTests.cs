@@ -15,9 +15,11 @@ public class JsonReaderTests
     [Fact]
     public void ReadsObjectsArraysEscapesAndNull()
     {
-        var json = "{\"status\":0,\"list\":[1,\"x\",{\"b\":\"c\"},[]],\"o\":{\"n\":null},\"s\":\"say \\\"hi\\\" &quot;q&quot;<br>end\"}";
+        var json = "{\"status\":0,\"list\":[1,\"x\",{\"b\":\"c\"},[]],\"o\":{\"n\":null},\"s\":\"say \\\"hi\\\" &quot;q&quot;<br>end\\n\\tcaf\\u00e9\"}";
+        var skipped = new JsonReader("[1,[2,\"a,b\"],{\"a\":1,\"b\":{\"c\":[]}},\"x\"]");
 
         var result = new JsonReader(json).ReadObject();
+        skipped.SkipAnyValue();
 
         Assert.Equal("0", result["status"]);
         var list = (object[])result["list"];
@@ -25,7 +27,25 @@ public class JsonReaderTests
         Assert.Equal("c", ((Dictionary<string, object>)list[2])["b"]);
         Assert.Empty((object[])list[3]);
         Assert.Null(((Dictionary<string, object>)result["o"])["n"]);
-        Assert.Equal("say \"hi\" \"q\"" + Environment.NewLine + "end", result["s"]);
+        Assert.Equal("say \"hi\" \"q\"" + Environment.NewLine + "end\n\tcaf\u00e9", result["s"]);
+        Assert.Equal(skipped.Json.Length, skipped.Pos);
+    }
+
+    [Fact]
+    public void UnixNowIsTheSameInEveryTimeZone()
+    {
+        var zone = Environment.GetEnvironmentVariable("TZ");
+        Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+        TimeZoneInfo.ClearCachedData();
+        try
+        {
+            Assert.InRange(JsonReader.UnixNow - DateTimeOffset.UtcNow.ToUnixTimeSeconds(), -1, 0);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
+        }
     }
 
     [Fact]
@@ -74,7 +94,7 @@ public class BindingListTests
         var list = new BindingList();
         var events = Record(h => list.CollectionChanged += h);
 
-        list.Add("a");
+        Assert.Equal(0, list.Add("a"));
         list.Insert(0, "b");
         list[1] = "c";
         list.RemoveAt(0);
@@ -176,8 +196,11 @@ public class LoadingTests
     {
         var failure = new InvalidOperationException();
         var item = new Loadable { Failure = failure };
+        var seen = "";
+        item.Loaded += (sender, e) => seen = item.LoadingState + " " + item.LoadingException;
 
         item.Load(false);
+        Assert.Equal(LoadingState.LoadingError + " " + failure, seen);
         Assert.Equal(LoadingState.LoadingError, item.LoadingState);
         Assert.Same(failure, item.LoadingException);
         item.Update(false);
@@ -206,6 +229,17 @@ public class LibraryPartsTests
         var ran = false;
         AsyncInvoke.EnqueueInvoke(() => ran = true, false);
         Assert.True(ran);
+
+        var queued = 0;
+        var enqueuers = Enumerable.Range(0, 8).Select(_ => new Thread(() =>
+        {
+            for (int i = 0; i < 2000; i++)
+                AsyncInvoke.EnqueueInvoke(() => Interlocked.Increment(ref queued));
+        })).ToList();
+        enqueuers.ForEach(t => t.Start());
+        enqueuers.ForEach(t => t.Join());
+        SpinWait.SpinUntil(() => queued == 16000, 20000);
+        Assert.Equal(16000, queued);
 
         var thread = 0;
         var done = new ManualResetEvent(false);
