@@ -2,8 +2,9 @@
  * Keeps an ordered list of untyped items and reports changes to bound views through
  * CollectionChanged, next to a selected item and a separately set total count. Single edits raise
  * Add, Remove or Replace with the item and its index. Bulk edits (AddRange, InsertRange, Merge)
- * and Clear raise one Reset instead. Each event is posted with BeginInvoke when a Dispatcher is
- * present, so handlers run later on that thread; otherwise it is raised at once. Setting
+ * and Clear raise one Reset instead. When a Dispatcher is present, a single edit made on another
+ * thread waits while its event runs on the Dispatcher's thread, so handlers see the list as the
+ * event reports it, and a Reset is posted with BeginInvoke; otherwise it is raised at once. Setting
  * IsNotificationsEnabled to false holds back per-item events; the pending change comes back as a
  * single Reset when it is set to true again.
  */
@@ -46,18 +47,18 @@ namespace HandsfreeSms
                 {
                     case NotifyCollectionChangedAction.Add:
                         {
-                            if (Dispatcher != null)
+                            if (Dispatcher != null && !Dispatcher.CheckAccess())
                             {
                                 // The handler is checked again inside the posted delegate because
                                 // subscribers can detach between posting and running.
-                                Dispatcher.BeginInvoke(() =>
+                                AsyncInvoke.InvokeInGui(() =>
                                {
                                    if (CollectionChanged != null)
                                    {
                                        CollectionChanged(this,
                                            new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, newItem, index));
                                    }
-                               });
+                               }, false);
                             }
                             else
                             {
@@ -68,9 +69,9 @@ namespace HandsfreeSms
                         }
                     case NotifyCollectionChangedAction.Remove:
                         {
-                            if (Dispatcher != null)
+                            if (Dispatcher != null && !Dispatcher.CheckAccess())
                             {
-                                Dispatcher.BeginInvoke(() =>
+                                AsyncInvoke.InvokeInGui(() =>
                                {
                                    // For Remove, the removed item travels in the newItem slot,
                                    // with the index it had before removal.
@@ -79,7 +80,7 @@ namespace HandsfreeSms
                                        CollectionChanged(this,
                                            new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, newItem, index));
                                    }
-                               });
+                               }, false);
                             }
                             else
                             {
@@ -90,9 +91,9 @@ namespace HandsfreeSms
                         }
                     case NotifyCollectionChangedAction.Replace:
                         {
-                            if (Dispatcher != null)
+                            if (Dispatcher != null && !Dispatcher.CheckAccess())
                             {
-                                Dispatcher.BeginInvoke(() =>
+                                AsyncInvoke.InvokeInGui(() =>
                                {
                                    // Replace carries both the new item and the old one at the same
                                    // index.
@@ -101,7 +102,7 @@ namespace HandsfreeSms
                                        CollectionChanged(this,
                                            new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, newItem,oldItem, index));
                                    }
-                               });
+                               }, false);
                             }
                             else
                             {

@@ -54,12 +54,12 @@ namespace HandsfreeSms
                         break;
                 }
 
-                if (Dispatcher != null)
-                    Dispatcher.BeginInvoke(() =>
+                if (Dispatcher != null && !Dispatcher.CheckAccess())
+                    AsyncInvoke.InvokeInGui(() =>
                     {
                         if (CollectionChanged != null)
                             CollectionChanged(this, eventArgs);
-                    });
+                    }, false);
                 else
                     CollectionChanged(this, eventArgs);
                 _isCollectionChanged = false;

@@ -11,10 +11,17 @@ namespace System.Windows.Threading
     public class Dispatcher
     {
         private readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+        private readonly Thread thread;
 
         internal Dispatcher()
         {
-            new Thread(Run) { Name = "UI", IsBackground = true }.Start();
+            thread = new Thread(Run) { Name = "UI", IsBackground = true };
+            thread.Start();
+        }
+
+        public bool CheckAccess()
+        {
+            return Thread.CurrentThread == thread;
         }
 
         public void BeginInvoke(Action a)
