@@ -40,6 +40,10 @@ namespace HandsfreeSms
             listeningDialog.Visibility = Visibility.Visible;
             thinkingDialog.Visibility = Visibility.Collapsed;
             ViewModel.ViewModelLocator.MainStatic.StartRecording();
+            // StartRecording counts a new recording, so an answer still on its way is dropped;
+            // unless the navigation was cancelled, the page is left, so the recording stops again.
+            if (!e.Cancel)
+                ViewModel.ViewModelLocator.MainStatic.StopRecording();
             base.OnNavigatingFrom(e);
         }
 

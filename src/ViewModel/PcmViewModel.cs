@@ -76,9 +76,9 @@ namespace HandsfreeSms.ViewModel
             var nyquistFrequency = sample / 2;
             for (int i = 0; i < 19; i++)
             {
-                // Bands above half the microphone rate are set to 0; at a 16000 Hz rate that
-                // affects 12000 and 16000.
-                if (frequencies[i] > nyquistFrequency) 
+                // Bands at or above half the microphone rate are set to 0; at a 16000 Hz rate
+                // that affects 8000, 12000 and 16000.
+                if (frequencies[i] >= nyquistFrequency) 
                     peaks[i] = 0;
                 else
                 {
@@ -87,7 +87,8 @@ namespace HandsfreeSms.ViewModel
                     // overflowing int.
                     var j = (int)(frequencies[i] * (long)n / sample);
                     var db = (int)(20.0 * Math.Log10(spectrum[j] / max));
-                    peaks[i] = db;
+                    // A silent band has no decibel value and is set to 0 like those above.
+                    peaks[i] = spectrum[j] > 0 ? db : 0;
                 }
             }
             return peaks;

@@ -1,7 +1,9 @@
 // The app as the host runs it: one app in this process for the tests here, which run one at a time
 // and each begin on MainPage; the recognizer stand-in answers on 127.0.0.1.
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -194,6 +196,7 @@ public class AppTests
 
         WaitFor(() => Said("Navigated: /SelectTextPage.xaml\n  0: go forward ten meters\n"));
         Assert.Equal(new[] { "go forward ten meters" }, Main.Hypotheses);
+        Assert.False(Main.IsRecording);
     }
 
     [Fact]
@@ -246,12 +249,16 @@ public class AppTests
     [Fact]
     public void ChosenTextOpensSmsComposerAndMainPage()
     {
-        OnUi(() =>
-        {
-            Main.Hypotheses.Clear();
-            Main.Hypotheses.AddRange(new[] { "see you at noon", "sea ewe" });
-            Navigation.ToSelectText();
-        });
+        // Edits off the UI thread, as a load makes them: each event sees the list it reports.
+        var counts = new List<int>();
+        NotifyCollectionChangedEventHandler count = (sender, e) => counts.Add(Main.Hypotheses.Count);
+        Main.Hypotheses.CollectionChanged += count;
+        OnUi(() => Main.Hypotheses.Clear());
+        Main.Hypotheses.Add("see you at noon");
+        Main.Hypotheses.Add("sea ewe");
+        OnUi(() => Main.Hypotheses.CollectionChanged -= count);
+        Assert.Equal(new[] { 0, 1, 2 }, counts);
+        OnUi(() => Navigation.ToSelectText());
         WaitFor(() => Page is SelectTextPage);
         Host.Execute("select 1");
 
@@ -296,6 +303,16 @@ public class AppTests
         WaitFor(() => Main.Pcm.AudioData.Count == 19);
         var levels = Main.Pcm.AudioData.ToList();
         Assert.Equal(11, levels.IndexOf(levels.Min()));
+
+        // Exact silence, not resampled: every band is 0.
+        var silence = Path.Combine(Path.GetTempPath(), "silence.raw");
+        File.WriteAllBytes(silence, new byte[44100 * 2]);
+        SetEnv("MICROPHONE_INPUT", silence, 1);
+        OnUi(() => Main.StopRecording());
+        OnUi(() => Main.Pcm.AudioData = new ObservableCollection<double>());
+        OnUi(() => Main.StartRecording());
+        WaitFor(() => Main.Pcm.AudioData.Count == 19);
+        Assert.All(Main.Pcm.AudioData, level => Assert.Equal(0, level));
     }
 }
 
