@@ -72,6 +72,7 @@ namespace HandsfreeSms.ViewModel
                 if (_photoUri != value)
                 {
                     _photoUri = value;
+                    _photo = null;
                     NotifyPropertyChanged("PhotoUri");
                     NotifyPropertyChanged("Photo");
                 }

@@ -131,7 +131,7 @@ namespace HandsfreeSms.ViewModel
 
         void RequestStreamCallback(WebRequest request, IAsyncResult ar, Stream file, ulong currentRecordIndex)
         {
-            Stream requestStream;
+            Stream requestStream = null;
             try
             {
                 requestStream = request.EndGetRequestStream(ar);
@@ -154,6 +154,9 @@ namespace HandsfreeSms.ViewModel
             }
             catch (Exception)
             {
+                file.Close();
+                if (requestStream != null)
+                    requestStream.Close();
                 Dispatcher.BeginInvoke(() => {
                     MessageBox.Show(LocalizedStringsResource.some_error);
                     Navigation.Navigate(new Uri("/MainPage.xaml", UriKind.Relative));
@@ -172,7 +175,10 @@ namespace HandsfreeSms.ViewModel
                 responseStream = response.GetResponseStream();
                 streamReader = new StreamReader(responseStream);
                 if (currentRecordIndex != recordIndex)
+                {
+                    response.Close();
                     return;
+                }
                 string responseFromServer = streamReader.ReadToEnd();
                 Dispatcher.BeginInvoke(() => {
                     try

@@ -43,6 +43,7 @@ namespace HandsfreeSms.ViewModel
                 var src = Application.GetResourceStream(new Uri(path, UriKind.Relative));
                 if (src != null)
                 {
+                    src.Stream.Close();
                     Add(new Wallpaper
                     {
                         Title = "Image" + i,
@@ -54,6 +55,7 @@ namespace HandsfreeSms.ViewModel
                     path = string.Format("images/img{0}.png", i);
                     src = Application.GetResourceStream(new Uri(path, UriKind.Relative));
                     if (src == null) break;
+                    src.Stream.Close();
                     Add(new Wallpaper
                     {
                         Title = "Image" + i,
