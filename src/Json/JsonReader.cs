@@ -141,7 +141,10 @@ namespace Json
                             Pos += 4;
                         }
                         else
-                            strResult += "bfnrt".IndexOf(escaped) >= 0 ? "\b\f\n\r\t"["bfnrt".IndexOf(escaped)] : escaped;
+                        {
+                            var named = "bfnrt".IndexOf(escaped);
+                            strResult += named >= 0 ? "\b\f\n\r\t"[named] : escaped;
+                        }
                         break;
                     default:
                         strResult += Json[Pos++];
