@@ -8,14 +8,14 @@ namespace HandsfreeSms
 {
     public static class AsyncInvoke
     {
-        private static bool _exiting = true;
+        private static bool _running = true;
         private static Thread queueThread;
         private static Queue<Action> actionQueue;
         private static AutoResetEvent are;
 
         static AsyncInvoke()
         {
-            queueThread = new Thread(queueTimerTick);
+            queueThread = new Thread(queueThreadLoop);
             actionQueue = new Queue<Action>();
             are = new AutoResetEvent(false);
             queueThread.Name = "AsyncInvoke.QueueThread";
@@ -74,9 +74,9 @@ namespace HandsfreeSms
             }
         }
 
-        private static void queueTimerTick()
+        private static void queueThreadLoop()
         {
-            while (_exiting)
+            while (_running)
             {
                 are.WaitOne();
                 lock (are)
