@@ -35,10 +35,10 @@ namespace HandsfreeSms.ViewModel
         /// </summary>
         public void LoadAudioData (byte[] baSource)
         {
-            int[] fft = GetPeaks(baSource);
+            int[] peaks = GetPeaks(baSource);
             ObservableCollection<double> ocPeaks = new ObservableCollection<double>();
 
-            foreach (int peak in fft)
+            foreach (int peak in peaks)
             {
                 ocPeaks.Add(Math.Abs(peak));
             }
@@ -49,32 +49,32 @@ namespace HandsfreeSms.ViewModel
         private int[] GetPeaks(byte[] data)
         {
             var frequencies = new[]{30,60,80,90,100,150,200,330,480,660,880,1000,1500,2000,3000,5000,8000,12000,16000};
-            var peaks = new int[19];
+            var peaks = new int[frequencies.Length];
             uint n = (uint)data.Length/2;
-            uint n1 = FFT.NextPowerOfTwo(n);
-            double[] d = new double[n1];
+            uint paddedLength = FFT.NextPowerOfTwo(n);
+            double[] samples = new double[paddedLength];
             // Each pair of bytes is read as an Int16 and divided by 32768, so 16384 becomes 0.5.
             for (int i = 0; i < n; i++)
             {
-                d[i] = (BitConverter.ToInt16(data, i * 2))/32768.0;
+                samples[i] = (BitConverter.ToInt16(data, i * 2))/32768.0;
             }
-            if (n1 != n)
+            if (paddedLength != n)
             {
-                for (uint i = n; i < n1; i++)
+                for (uint i = n; i < paddedLength; i++)
                 {
-                    d[i] = 0.0;
+                    samples[i] = 0.0;
                 }
-                n = n1;
+                n = paddedLength;
             }
-            var real = new double[n1];
-            var imaginary = new double[n1];
-            var spectrum = new double[n1];
-            FFT.Compute(n, d, null, real, imaginary, false);
+            var real = new double[paddedLength];
+            var imaginary = new double[paddedLength];
+            var spectrum = new double[paddedLength];
+            FFT.Compute(n, samples, null, real, imaginary, false);
             FFT.Norm(n / 2, real, imaginary, spectrum);
             const double max = 32767*32767;
-            var sample = Microphone.Default.SampleRate;
-            var nyquistFrequency = sample / 2;
-            for (int i = 0; i < 19; i++)
+            var sampleRate = Microphone.Default.SampleRate;
+            var nyquistFrequency = sampleRate / 2;
+            for (int i = 0; i < frequencies.Length; i++)
             {
                 // Bands at or above half the microphone rate are set to 0; at a 16000 Hz rate
                 // that affects 8000, 12000 and 16000.
@@ -85,7 +85,7 @@ namespace HandsfreeSms.ViewModel
                     // The bin index is frequency × n / rate. For example, 1000 Hz with n 4096 at
                     // 16000 Hz gives 256. The long product keeps values like 16000 × 262144 from
                     // overflowing int.
-                    var j = (int)(frequencies[i] * (long)n / sample);
+                    var j = (int)(frequencies[i] * (long)n / sampleRate);
                     var db = (int)(20.0 * Math.Log10(spectrum[j] / max));
                     // A silent band has no decibel value and is set to 0 like those above.
                     peaks[i] = spectrum[j] > 0 ? db : 0;
