@@ -186,8 +186,7 @@ namespace Json
         {
             if (Json[Pos] != '"' && !ReadParameterSeparator())
                 return null;
-            var name = ReadName();
-            return name;
+            return ReadName();
         }
 
         public bool ReadNameValueSeparator()

@@ -192,8 +192,7 @@ namespace HandsfreeSms.ViewModel
                         var list = (jsonObj["hypotheses"] as object[]).Cast<Dictionary<string, object>>().Select(item => item["utterance"] as string).ToList();
                         Hypotheses.Clear();
                         Hypotheses.AddRange(list);
-                        var count = list.Count;
-                        if (count > 0)
+                        if (list.Count > 0)
                         {
                             Navigation.ToSelectText();
                         }
@@ -245,12 +244,12 @@ namespace HandsfreeSms.ViewModel
             Encoding encoding = System.Text.Encoding.UTF8;
             // RIFF header
             stream.Write(encoding.GetBytes("RIFF"), 0, 4);
-            stream.Write(BitConverter.GetBytes((int)0), 0, 4); // EOF - 8
+            stream.Write(BitConverter.GetBytes(0), 0, 4); // EOF - 8
             stream.Write(encoding.GetBytes("WAVE"), 0, 4);
 
             // fmt chunk
             stream.Write(encoding.GetBytes("fmt "), 0, 4);
-            stream.Write(BitConverter.GetBytes((int)16), 0, 4);// Length of fmt data (subchunk1Size)
+            stream.Write(BitConverter.GetBytes(16), 0, 4);// Length of fmt data (subchunk1Size)
             stream.Write(BitConverter.GetBytes((short)1), 0, 2); // (Audio Format (1 means no compression))
             stream.Write(BitConverter.GetBytes((short)1), 0, 2); // NumChannels
 
@@ -261,7 +260,7 @@ namespace HandsfreeSms.ViewModel
 
             // data chunk
             stream.Write(encoding.GetBytes("data"), 0, 4);
-            stream.Write(BitConverter.GetBytes((int)0), 0, 4); // Length of PCM data
+            stream.Write(BitConverter.GetBytes(0), 0, 4); // Length of PCM data
         }
 
         private void UpdateWavHeader(Stream stream)

@@ -66,14 +66,11 @@ namespace HandsfreeSms.ViewModel
             }
             // Reading MainStatic may create and load the main view model. UniformToFill fills the
             // area while keeping the picture's proportions, cropping any overflow.
-            var main = ViewModelLocator.MainStatic;
+            ViewModelLocator.MainStatic.Wallpaper = new ImageBrush
             {
-                main.Wallpaper = new ImageBrush
-                {
-                    ImageSource = new BitmapImage(this[Index].SourceUri),
-                    Stretch = Stretch.UniformToFill,
-                };
-            }
+                ImageSource = new BitmapImage(this[Index].SourceUri),
+                Stretch = Stretch.UniformToFill,
+            };
         }
     }
 
